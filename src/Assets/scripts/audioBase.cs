@@ -33,6 +33,15 @@ public partial class audioBase : MonoBehaviour
 		addSource(ref effect, false);
 	}
 	
+	private void addSource(ref AudioSource s, bool loop)
+	{
+		if(s == null)
+		{
+			s = gameObject.AddComponent<AudioSource>();
+			s.loop = loop;
+		}
+	}
+	
 	private void assignClip(ref AudioSource s, AudioClip c)
 	{
 		if(c == null)

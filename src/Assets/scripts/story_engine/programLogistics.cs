@@ -4,19 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 
-public class gosubEntry {
-    public int lineNumber;
-    public string programName;
-
-    public gosubEntry(int line, string name){
-        this.lineNumber = line;
-        this.programName = name;
-    }
-}
-
-
-
-public enum machineState {uninitialised, ready, running, suspended, halted}
 
 [RequireComponent (typeof(CSVReader))]
 
@@ -764,7 +751,7 @@ public class programLogistics : MonoBehaviour {
         if(runState == machineState.running){
             if(tickUpdateOn == tickUpdateMoment.unityUpdate)
                 tick ();
-            else if(tickUpdateOn == tickUpdateMoment.unityFixedUpdate){
+            else if(tickUpdateOn == tickUpdateMoment.CPUTime){
                 while (runState == machineState.running){
                     tick ();
                 }
