@@ -711,7 +711,6 @@ public class visualsBase : MonoBehaviour
                     if (!horizontalNeg)
                     {
                         value -= stepCorrected;
-                        takeAction(holder);
                     }
                     horizontalNeg = true;
                 }
@@ -724,7 +723,6 @@ public class visualsBase : MonoBehaviour
                     if (!horizontalPos)
                     {
                         value += stepCorrected;
-                        takeAction(holder);
                     }
                     horizontalPos = true;
                 }
@@ -743,6 +741,9 @@ public class visualsBase : MonoBehaviour
                     if (value < max) value = max;
                     if (value > min) value = min;
                 }
+
+                if (horizontalNeg || horizontalPos)
+                    takeAction(holder);
             }
             else
             {
