@@ -66,11 +66,10 @@ static class Program
         return names.Select(n => new AudioClip { name = n }).ToList();
     }
 
-    static Rect still<T>(T field, Rect offset) where T : visualsBase.Field
+    static void still(visualsBase.Field field, Rect offset)
     {
         field.offset = offset;
         field.upAnimStartOffset = offset;
-        return offset;
     }
 
     static void build()
