@@ -1214,6 +1214,7 @@ public class visualsBase : MonoBehaviour
     public void choiceHide(int placeID)
     {
         setChoices[placeID].hide();
+        resetFocus();
         identifyFocussableChoices();
     }
 

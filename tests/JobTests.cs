@@ -70,6 +70,10 @@ public class JobTests
         s.run();
         Assert.Equal("1", s.var("loaded"));
         Assert.True(Application.quitRequested);
+
+        s = new Scene("|load|main\n|load|none\n|setVar|after|1");
+        s.run(3);
+        Assert.Equal("1", s.var("after"));
     }
 
     [Fact]
@@ -79,6 +83,10 @@ public class JobTests
         s.run(3);
         Assert.Contains("Hallo", s.texts());
         Assert.Equal("s_nl", s.sound.speech.clip.name);
+
+        s = new Scene("lbl|cmd|arg0|arg1|arg2|arg3\n|setVar|a|1||\n|setVar|b|2||");
+        s.run(2);
+        Assert.Equal(("1", "2"), (s.var("a"), s.var("b")));
     }
 
     [Fact]
@@ -209,6 +217,14 @@ public class JobTests
         s.run(3);
         Assert.Equal("Pick", s.drawn("choice")[0].text);
         Assert.Equal(tickUpdateMoment.CPUTime, s.logistics.tickUpdateOn);
+
+        s = new Scene("|txt|0|0|||Hi\n|choiceBuild|1|0|||A\n|choiceGive|x|0|0\n|txt|0||||One\n|choiceGive|y|0", mode: tickUpdateMoment.CPUTime);
+        s.run();
+        Assert.Equal((tickUpdateMoment.CPUTime, machineState.suspended), (s.logistics.tickUpdateOn, s.state));
+        s.logistics.cmdNotify("opts", "skipToNextChoice", "");
+        s.logistics.cmdNotify("opts", "skipToNextChoice", "");
+        s.run(3);
+        Assert.Equal(tickUpdateMoment.CPUTime, s.logistics.tickUpdateOn);
     }
 
     [Fact]
@@ -255,6 +271,10 @@ public class JobTests
 
         s = new Scene("|gameLoad|s1", mode: tickUpdateMoment.CPUTime);
         s.run();
+        Assert.Equal("1", s.var("a"));
+        s.saves.saveables.Add(s.game.AddComponent<varDB>());
+        s.vars.writeDB("a", "3");
+        s.saves.gameLoad("s1");
         Assert.Equal("1", s.var("a"));
         s.saves.gameClear("s1");
         s.vars.writeDB("a", "7");

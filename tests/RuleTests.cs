@@ -18,6 +18,7 @@ public class RuleTests
     [InlineData("(1=1)&(2=3)", false)]
     [InlineData("1=2/2=2", true)]
     [InlineData("((1=1)&(2=2))/(1=2)", true)]
+    [InlineData("#nobody>1", false)]
     public void IfTakesItsLabelsOrSkipsTheNextLine(string statement, bool holds)
     {
         Scene s = new Scene("|IF|" + statement + "|yes|no\nyes|setVar|r|yes\n|goto|both\nno|setVar|r|no\nboth|IF|" + statement + "||\n|setVar|next|ran\n|setVar|end|1",
@@ -142,7 +143,7 @@ public class RuleTests
     [Fact]
     public void MovesTheFocusAcrossChoicePlacesAndWraps()
     {
-        Scene s = new Scene("|choiceBuild|1|0|||A\n|choiceBuild|2|0|||B\n|choiceBuild|3|1|||C\n|choiceGive|x|0|0\n|choiceGive|y|1");
+        Scene s = new Scene("|choiceBuild|1|0|||A\n|choiceBuild|2|0|||B\n|choiceBuild|3|1|||C\n|choiceGive|x|0|0\n|choiceGive|y|1\n|choiceHide|1");
         s.run(6);
         foreach (string expected in new[] { "A", "B", "C", "A" })
         {
@@ -154,6 +155,11 @@ public class RuleTests
             s.axis("vertical", -1);
             Assert.Equal(expected, s.focused());
         }
+        s.axis("vertical", 1);
+        s.logistics.resume();
+        s.run();
+        s.axis("vertical", 1);
+        Assert.Equal("A", s.focused());
     }
 
     [Fact]

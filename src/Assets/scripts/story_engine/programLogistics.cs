@@ -410,7 +410,7 @@ public class programLogistics : MonoBehaviour {
             }
             i++;
         }
-        return(ifOperand(int.Parse(numString[0]), checkChar, int.Parse(numString[1])));
+        return(ifOperand(intMemVal(numString[0]), checkChar, intMemVal(numString[1])));
     }
 
     //instead of letting the parser do step by step instructions, I want it to do full brackets before returning to splitting them
@@ -482,7 +482,8 @@ public class programLogistics : MonoBehaviour {
     }
 
     private void cmdLoad(string fileName){
-        initialiseProgram(fileName);
+        if(!initialiseProgram(fileName))
+            return;
         startProgram();
         lineskip = 0;
         CPN = fileName;
@@ -575,8 +576,8 @@ public class programLogistics : MonoBehaviour {
         string a1 = line[clmArg[1]];
         string a2 = line[clmArg[2]];
         string a3 = line[clmArg[3]];
-        string text = removeIgnoreChar(replaceHashtags(line[clmTxt]));
-        string speech = line[clmSpk];
+        string text = (clmTxt < 0) ? string.Empty : removeIgnoreChar(replaceHashtags(line[clmTxt]));
+        string speech = (clmSpk < 0) ? string.Empty : line[clmSpk];
 
         // this chain is basically a switch statement
         if (c == "setVar"){

@@ -22,6 +22,8 @@ public class saveGameHandlerBase : MonoBehaviour {
         if(saveString.Length > 0){
         int start = 0, end = saveString.IndexOf('|');
         foreach(varDB db in saveables){
+            if(end < 0)
+                break;
             db.string2State(saveString.Substring(start, end), true);
             start += end + 1;
             end = saveString.Substring(start).IndexOf('|');

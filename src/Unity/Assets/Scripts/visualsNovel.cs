@@ -237,7 +237,8 @@ public class visualsNovel : visualsBase
 
     public override void choiceGive(string varKey, string content, int placeID, int blockOverride = -1, int animOverride = -1, int buildOverride = -1)
     {
-        turnOffSkipToNextChoice();
+        if (skipToNextChoice)
+            turnOffSkipToNextChoice();
 
         base.choiceGive(varKey, content, placeID, blockOverride, animOverride, buildOverride);
     }
@@ -256,9 +257,10 @@ public class visualsNovel : visualsBase
         if (checkChoiceOn())
             return;
 
+        if (!skipToNextChoice)
+            prevSystemUpdateMoment = progPartner.tickUpdateOn;
         skipToNextChoice = true;
 
-        prevSystemUpdateMoment = progPartner.tickUpdateOn;
         progPartner.tickUpdateOn = tickUpdateMoment.unityUpdate;
 
         unblockPulse(true);
