@@ -30,16 +30,16 @@ static class Program
             float seconds = 0;
             switch (word.Length == 0 ? "" : word[0])
             {
-                case "click":
+                case "click" when word.Length < 3 || (valid(word[1]) && valid(word[2])):
                     Input.Click(word.Length > 2 ? number(word[1]) : Screen.width / 2f, word.Length > 2 ? number(word[2]) : Screen.height / 2f);
                     break;
-                case "press":
+                case "press" when word.Length > 1:
                     Input.Press(word[1]);
                     break;
-                case "axis":
+                case "axis" when word.Length > 2 && valid(word[2]):
                     Input.SetAxis(word[1], number(word[2]));
                     break;
-                case "wait":
+                case "wait" when word.Length > 1 && valid(word[1]):
                     seconds = number(word[1]);
                     break;
                 default:
@@ -54,6 +54,11 @@ static class Program
     static float number(string s)
     {
         return float.Parse(s, CultureInfo.InvariantCulture);
+    }
+
+    static bool valid(string s)
+    {
+        return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _);
     }
 
     static Texture texture(string name, int width = 1, int height = 1)
