@@ -119,13 +119,13 @@ public class programLogistics : MonoBehaviour {
         {
             memory = GetComponent<varDB>();
             if(memory == null)
-                memory = gameObject.AddComponent<varDB>() as varDB;
+                memory = gameObject.AddComponent<varDB>();
         }
 
         if (userInterface == null)
-            userInterface = (visualsBase)GetComponent(typeof(visualsBase));
+            userInterface = GetComponent<visualsBase>();
         if (soundHandler == null)
-            soundHandler = (audioBase)GetComponent(typeof(audioBase));
+            soundHandler = GetComponent<audioBase>();
         if (notifyHandler == null)
             notifyHandler = GetComponent<notifySender>();
         if (incomingHandler == null)
