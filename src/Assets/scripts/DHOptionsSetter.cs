@@ -6,10 +6,6 @@ public class DHOptionsSetter : notifyReceiver
 	audioBase aud;
 	varDB vars;
 
-	public DHOptionsSetter()
-	{
-	}
-	
 	void Start()
 	{
 		initReceiver();

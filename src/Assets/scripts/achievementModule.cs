@@ -6,10 +6,6 @@ public class achievementModule : MonoBehaviour
 	
 	bool inited;
 	
-	public achievementModule()
-	{
-	}
-
 	void Awake()
 	{
 		// try and init steam

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public partial class audioBase : MonoBehaviour
+public class audioBase : MonoBehaviour
 {
 	// audio sources:
 	public AudioSource music;

@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class gameEndingModule : MonoBehaviour
 {
-	public gameEndingModule()
-	{
-	}
-
 	public void endGame()
 	{
 		Application.Quit();

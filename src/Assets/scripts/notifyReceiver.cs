@@ -20,10 +20,6 @@ public class notifyReceiver : MonoBehaviour
 	public List<notification> notifications;
 	private bool inited;
 	
-	public notifyReceiver()
-	{
-	}
-	
 	protected void initReceiver()
 	{
 		if(inited) { return; }
