@@ -385,7 +385,6 @@ public class visualsBase : MonoBehaviour
 
         public void buildDisplayText()
         {
-            displayText = string.Empty;
             displayText = characterNameDisplayInsertion();
             if ((displayStart + buildLength) < text.Length)
                 displayText += text.Substring(displayStart, buildLength);
@@ -605,14 +604,6 @@ public class visualsBase : MonoBehaviour
         //return difference in index count to draw after this one
         public virtual int GUIFunction(choiceField holder, choiceStyles style, bool focused=false)
         {
-            GUIStyle newStyle = new GUIStyle(style.btnStyle);
-
-            if (focused)
-            {
-                newStyle.normal.textColor = newStyle.focused.textColor;
-                newStyle.normal.background = newStyle.focused.background;
-            }
-
             if (GUILayout.Button(text, makeFocusStyle(style.btnStyle, focused)) || (focused && Input.GetButtonUp("OK")))
             {
                 takeAction(holder);

@@ -48,8 +48,7 @@ public class varDB : MonoBehaviour {
         }
     }
     public void writeDB(string key, int newVal){
-        string stringVal = newVal.ToString();
-        writeDB(key, stringVal);
+        writeDB(key, newVal.ToString());
     }
 
 
@@ -80,14 +79,11 @@ public class varDB : MonoBehaviour {
             clearDB();
         if(s.Length <= 1)
             return;
-        int start = 0, end = 0;
-        end = s.IndexOf('#');
+        int start = 0, end = s.IndexOf('#');
         while(end > 0){
-            string key = string.Empty;
-            string val = string.Empty;
             string wip = s.Substring(start, end);
-            key = wip.Substring(0, wip.IndexOf(':'));
-            val = wip.Substring(wip.IndexOf(':') + 1);
+            string key = wip.Substring(0, wip.IndexOf(':'));
+            string val = wip.Substring(wip.IndexOf(':') + 1);
             writeDB(key, val);
             start += end + 1;
             end = s.Substring(start).IndexOf('#');
