@@ -335,9 +335,9 @@ public class visualsBase : MonoBehaviour
             return trueStyle;
         }
 
-        public override void init(visualsBase X)
+        public override void init(visualsBase baseParent)
         {
-            base.init(X);
+            base.init(baseParent);
             if (screenPercentageSized)
             {
                 trueStyle = makePercentageSized(style);
@@ -352,7 +352,7 @@ public class visualsBase : MonoBehaviour
             {
                 maxChars = (int)trueOffset.width / trueStyle.fontSize * ((int)trueOffset.height / trueStyle.fontSize);
             }
-            waitPicField.init(X);
+            waitPicField.init(baseParent);
         }
 
         #region buildAnimation
@@ -579,10 +579,10 @@ public class visualsBase : MonoBehaviour
     {
         public int value;
         public string text = string.Empty;
-        public choice(int i = 0, string t = "")
+        public choice(int val = 0, string txt = "")
         {
-            value = i;
-            text = t;
+            value = val;
+            text = txt;
         }
 
         protected GUIStyle makeFocusStyle(GUIStyle original, bool focused)
@@ -622,10 +622,10 @@ public class visualsBase : MonoBehaviour
     public class choiceHTTP : choice
     {
         public string url = string.Empty;
-        public choiceHTTP(string u = "", string t = "") : base(0, string.Empty)
+        public choiceHTTP(string newUrl = "", string txt = "") : base(0, string.Empty)
         {
-            url = u;
-            text = t;
+            url = newUrl;
+            text = txt;
         }
 
         public override void takeAction(choiceField holder = null)
@@ -640,12 +640,12 @@ public class visualsBase : MonoBehaviour
         public int min = 0;
         public int max = 10;
         public int step = 1;
-        public choiceSlide(int startVal, string v = "", string t = "", string s = "0;10;1") : base(0, string.Empty)
+        public choiceSlide(int startVal, string slideVarKey = "", string txt = "", string vars = "0;10;1") : base(0, string.Empty)
         {
-            varKey = v;
-            text = t;
+            varKey = slideVarKey;
+            text = txt;
             value = startVal;
-            string[] info = s.Split(';');
+            string[] info = vars.Split(';');
             if (info.Length > 0)
             {
                 Int32.TryParse(info[0], out min);
@@ -778,7 +778,7 @@ public class visualsBase : MonoBehaviour
 
         #region GUIfunction
 
-        public void makeChoice(int x)
+        public void makeChoice(int val)
         {
             if (!shown)
             {
@@ -791,7 +791,7 @@ public class visualsBase : MonoBehaviour
                 return;
             }
 
-            choiceHandler.setMemVal(variableKey, x);
+            choiceHandler.setMemVal(variableKey, val);
             holder.sendSound(onClickSoundName);
             if (blocking)
             {
@@ -853,9 +853,9 @@ public class visualsBase : MonoBehaviour
             choices.Clear();
         }
 
-        public override void init(visualsBase X)
+        public override void init(visualsBase baseParent)
         {
-            base.init(X);
+            base.init(baseParent);
 
             if (trueStyleBank == null) trueStyleBank = new choiceStyles();
             if (screenPercentageSized)

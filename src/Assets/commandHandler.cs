@@ -7,9 +7,9 @@ public class gosubEntry
 	public int lineNumber;
 	public string programName = string.Empty;
 	
-	public gosubEntry(int x, string y)
+	public gosubEntry(int line, string name)
 	{
-		lineNumber = x;
-		programName = y;
+		lineNumber = line;
+		programName = name;
 	}
 }

@@ -229,9 +229,9 @@ public class programLogistics : MonoBehaviour {
         if(runState == machineState.running){
             gosubStack.Clear();
             runState = machineState.halted;
-            gameEndingModule collapseHandler = GetComponent<gameEndingModule>();
-            if (collapseHandler != null)
-                collapseHandler.endGame();
+            gameEndingModule endingHandler = GetComponent<gameEndingModule>();
+            if (endingHandler != null)
+                endingHandler.endGame();
             return 0;
         }
         return -1;
@@ -281,9 +281,9 @@ public class programLogistics : MonoBehaviour {
 
     private void CmdGoto(string destination, string destinationProgramFile = ""){
         //flip programs if target is defined
-        bool sameProgram = false;
+        bool programSwitched = false;
         if(destinationProgramFile != string.Empty)
-            sameProgram = loadProgram(destinationProgramFile);
+            programSwitched = loadProgram(destinationProgramFile);
 
         //interpret the destination, number is a line index, string should be a label
         int newCPL;
@@ -297,7 +297,7 @@ public class programLogistics : MonoBehaviour {
             return; 
         }
 
-        if(!sameProgram && newCPL == CPL){
+        if(!programSwitched && newCPL == CPL){
             Debug.Log("Received Goto at line " + CPL + " in file " + CPN + " that directs to the same line. Ignoring goto");
             return;
         }
@@ -490,11 +490,11 @@ public class programLogistics : MonoBehaviour {
     }
 
     //this catches the special -1 argument for things like text speed (def) or npc speed (-1 to clear)
-    private int overrideParse(string x){
-        if(x == string.Empty){
+    private int overrideParse(string arg){
+        if(arg == string.Empty){
             return -1;
         }
-        return intMemVal(x);
+        return intMemVal(arg);
     }
 
     private bool isLetter(char c){
